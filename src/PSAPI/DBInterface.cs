@@ -11,12 +11,12 @@ namespace lanrotro
     class DBInterface
     {
         //Les informations du ftptserver
-        private static string _ftpURL = "ftp://ftp.gamesite.example"; //ADRESSE DU FTP
+        private static string _ftpURL = Constant.FTP; //ADRESSE DU FTP
         private static string _ftpUser = "<FTP_USER>"; //LE LOGIN
         private static string _ftpPwd = "<FTP_PASSWORD>"; //LE MOT DE PASS
 
         //L'adresse de la BD
-        private const string _serverName = "http://www.gamesite.example/backdoor/";
+        private static string _serverName = Constant.SITE + "/backdoor/";
 
         //Permet d'effectuée une requete au serveur (PHP + SQL)
         private static string request(string url)

@@ -24,7 +24,7 @@ namespace lanrotro
         private ToolStripMenuItem testToolStripMenuItem;
         private ToolStripMenuItem testToolStripMenuItem1;
         private System.ComponentModel.IContainer components = null;
-        public static string UrlHiddenAchievement = "http://www.gamesite.example/img/secret.jpg";
+        public static string UrlHiddenAchievement = Constant.SITE + "/img/secret.jpg";
 
         public main()
         {

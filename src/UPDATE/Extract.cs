@@ -14,7 +14,7 @@ namespace lanrotro
 
             // Find our match.
             Match match = Regex.Match(input, regex);
-            if (match.Groups.Count < 2)
+            if (!match.Success)
                 return null;
 
             JSONData data = new JSONData();

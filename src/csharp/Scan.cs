@@ -15,7 +15,7 @@ namespace lanrotro
 
         public delegate void consoleWriteLineDelegate(string str);
 
-        private const string _urlCompareActivity = "https://live.xbox.com/fr-FR/Activity?compareTo=";
+        private static string _urlCompareActivity = Constant.XBOX_LIVE + "/fr-FR/Activity?compareTo=";
 
         private consoleWriteLineDelegate _delConsole;
         private lanrotroBowserControl _browser;
@@ -69,7 +69,7 @@ namespace lanrotro
 
         public void connect()
         {
-            string url = "https://login.live.com/login.srf?wa=wsignin1.0&rpsnv=11&ct=1335528462&rver=6.0.5286.0&wp=MBI&wreply=https:%2F%2Flive.xbox.com:443%2Fxweb%2Flive%2Fpassport%2FsetCookies.ashx%3Frru%3Dhttps%253a%252f%252flive.xbox.com%252fen-US%252fAccount%252fSignin%253freturnUrl%253dhttp%25253a%25252f%25252fwww.xbox.com%25252fen-US%25252f&lc=1033&id=66262&cbcxt=0";
+            string url = Constant.LOGIN_LIVE + "/login.srf?wa=wsignin1.0&rpsnv=11&ct=1335528462&rver=6.0.5286.0&wp=MBI&wreply=https:%2F%2Flive.xbox.com:443%2Fxweb%2Flive%2Fpassport%2FsetCookies.ashx%3Frru%3Dhttps%253a%252f%252flive.xbox.com%252fen-US%252fAccount%252fSignin%253freturnUrl%253dhttp%25253a%25252f%25252fwww.xbox.com%25252fen-US%25252f&lc=1033&id=66262&cbcxt=0";
 
             string html = _browser.navigate(url);
 
@@ -435,7 +435,7 @@ namespace lanrotro
             // Delete last web page
             _browser.getWebPageAchievement("about:blank");
             // Link
-            string url      = "https://live.xbox.com/fr-FR/Activity/Details?titleId=" + gameMSID
+            string url      = Constant.XBOX_LIVE + "/fr-FR/Activity/Details?titleId=" + gameMSID
                             + "&compareTo=" + player._strGamertag.Replace(" ", "%20");
             // Page loading
             string html     = _browser.getWebPageAchievement(url);

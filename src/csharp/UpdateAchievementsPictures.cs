@@ -51,7 +51,7 @@ namespace lanrotro
                 browser.getWebPageAchievement("about:blank");
 
                 // Créer le lien de requête JSON
-                string url = "https://live.xbox.com/fr-FR/Activity/Details?titleId="
+                string url = Constant.XBOX_LIVE + "/fr-FR/Activity/Details?titleId="
                     + game[(int)eGameField.eGameMsid]
                     + "&compareTo=" + game[(int)eGameField.eGamertag];
                 // Lancer la requêt
@@ -90,7 +90,7 @@ namespace lanrotro
                 browser.getWebPageAchievement("about:blank");
 
                 // Créer le lien de requête JSON
-                string url = "https://live.xbox.com/fr-FR/Activity/Details?titleId="
+                string url = Constant.XBOX_LIVE + "/fr-FR/Activity/Details?titleId="
                         + msid
                         + "&compareTo=" + gamertag.Replace(" ", "%20");
                 // Lancer la requêt

@@ -21,7 +21,7 @@ namespace lanrotro
 
         public void apply(string msid, string gamertag)
         {
-            string query = "https://live.xbox.com/fr-FR/Activity?compareTo=" + gamertag.Replace(" ", "%20");
+            string query = Constant.XBOX_LIVE + "/fr-FR/Activity?compareTo=" + gamertag.Replace(" ", "%20");
             string html = _browser.getWebPageActivity(query, gamertag);
             string pattern = "<LI class=\"game.*?</LI>";
             System.Text.RegularExpressions.MatchCollection col = System.Text.RegularExpressions.Regex.Matches(html, pattern, System.Text.RegularExpressions.RegexOptions.Singleline);
@@ -68,7 +68,7 @@ namespace lanrotro
         private JSONData scanAchievements(string gameMSID, string gamertag)
         {
             _browser.getWebPageAchievement("about:blank");
-            string query = "https://live.xbox.com/fr-FR/Activity/Details?titleId=" + gameMSID + "&compareTo=" + gamertag.Replace(" ", "%20");
+            string query = Constant.XBOX_LIVE + "/fr-FR/Activity/Details?titleId=" + gameMSID + "&compareTo=" + gamertag.Replace(" ", "%20");
             string html = _browser.getWebPageAchievement(query);
             string pattern = "broker\\.publish\\(routes\\.activity\\.details\\.load, (.*)?\\);";
 
