@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading.Tasks;
 using lanrotro;
 using lanrotroBrowserControl;
 using Xunit;
@@ -38,7 +39,8 @@ namespace tests
         [Fact]
         public void IncScanAllPlayersRecordsNewGamesAchievementsAndUnlocksThenStopsOnUnknownGamertag()
         {
-            new Scan(console.Add, browser).scanIncAllPlayer();
+            Scan scan = new Scan(console.Add, browser);
+            Assert.True(Task.Run(() => scan.scanIncAllPlayer()).Wait(60000), "the scan did not stop");
 
             Assert.Equal("Hunter One;1;120;;0,Steady Two;2;100;;0,Ghost Three;3;0;;0", DBInterface.getPlayersList());
             Assert.Equal(Picture("blank.jpg"), Ftp("player_img/2.jpg"));

@@ -14,7 +14,7 @@ namespace lanrotro
 
             // Find our match.
             Match match = Regex.Match(input, regex);
-            if (!match.Success)
+            if (match.Groups.Count < 2)
                 return null;
 
             JSONData data = new JSONData();
