@@ -3,7 +3,7 @@ Answers each backdoor/<name>.php that src/PSAPI/DBInterface.cs calls, from an SQ
 made from schema.sql and seed.sql beside this file when it is missing.
 Usage: python3 site.py PORT DATABASE_FILE"""
 import os, sqlite3, sys
-from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
+from stand import Handler, serve
 from urllib.parse import urlsplit, parse_qsl
 
 HERE = os.path.dirname(os.path.abspath(__file__))
@@ -55,7 +55,7 @@ def answer(name, params):
         return str(rows[0][0])
 
 
-class Handler(BaseHTTPRequestHandler):
+class Backdoor(Handler):
     def do_GET(self):
         url = urlsplit(self.path)
         name = os.path.basename(url.path)[:-len(".php")]
@@ -66,12 +66,5 @@ class Handler(BaseHTTPRequestHandler):
         else:
             self.reply(404, b"not found", "text/plain")
 
-    def reply(self, status, body, content_type):
-        self.send_response(status)
-        self.send_header("Content-Type", content_type)
-        self.send_header("Content-Length", str(len(body)))
-        self.end_headers()
-        self.wfile.write(body)
 
-
-ThreadingHTTPServer(("127.0.0.1", int(sys.argv[1])), Handler).serve_forever()
+serve(Backdoor)

@@ -2,8 +2,8 @@
 Renders, from xboxlive.json beside this file, a gamertag's activity page and a title's details page
 in the markup that Scan, AddGame and Extract read, and serves blank.jpg for every picture they link to.
 Usage: python3 xboxlive.py PORT"""
-import html, json, os, sys
-from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
+import html, json, os
+from stand import Handler, serve
 from urllib.parse import urlsplit, parse_qs
 
 HERE = os.path.dirname(os.path.abspath(__file__))
@@ -47,7 +47,7 @@ def details(site, msid, gamertag):
     return "\n".join(page + ["</SCRIPT></BODY></HTML>"])
 
 
-class Handler(BaseHTTPRequestHandler):
+class Pages(Handler):
     def do_GET(self):
         url = urlsplit(self.path)
         query = {name: values[0] for name, values in parse_qs(url.query).items()}
@@ -64,12 +64,5 @@ class Handler(BaseHTTPRequestHandler):
         else:
             self.reply(404, b"<HTML><BODY>Not found</BODY></HTML>")
 
-    def reply(self, status, body, content_type="text/html; charset=utf-8"):
-        self.send_response(status)
-        self.send_header("Content-Type", content_type)
-        self.send_header("Content-Length", str(len(body)))
-        self.end_headers()
-        self.wfile.write(body)
 
-
-ThreadingHTTPServer(("127.0.0.1", int(sys.argv[1])), Handler).serve_forever()
+serve(Pages)

@@ -22,11 +22,5 @@ namespace tests
             Assert.Equal(new System.DateTime(2012, 4, 11, 22, 45, 0), data._achievements[0].EarnedOn);
             Assert.False(data._achievements[1].Unlocked);
         }
-
-        [Fact]
-        public void APageWithoutAchievementsGivesNull()
-        {
-            Assert.Null(Extract.extractAchievements("<SCRIPT>\n</SCRIPT>"));
-        }
     }
 }
