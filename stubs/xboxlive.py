@@ -1,6 +1,7 @@
 """Stand-in for Xbox Live (live.xbox.com) and its sign-in page (login.live.com/login.srf).
 Renders, from xboxlive.json beside this file, a gamertag's activity page and a title's details page
-in the markup that Scan, AddGame and Extract read, and serves blank.jpg for every picture they link to.
+in the markup that Scan, AddGame and Extract read (with no achievements data for a title that has none),
+and serves blank.jpg for every picture they link to.
 Usage: python3 xboxlive.py PORT"""
 import html, json, os
 from stand import Handler, serve
@@ -32,9 +33,8 @@ def activity(site, gamertag):
 
 def details(site, msid, gamertag):
     page = ["<HTML><BODY><DIV id=details></DIV>", "<SCRIPT>"]
-    earned = PLAYERS[gamertag].get(msid)
-    if earned is not None:
-        achievements = GAMES[msid]["Achievements"]
+    earned, achievements = PLAYERS[gamertag].get(msid), GAMES[msid]["Achievements"]
+    if earned is not None and achievements:
         player = {"Gamertag": gamertag, "Gamerpic": "%s/img/gamer/%s.jpg" % (site, gamertag.replace(" ", "%20")),
                   "Gamerscore": gamerscore(gamertag), "GameCount": len(PLAYERS[gamertag]),
                   "PercentComplete": 100 * len(earned) // len(achievements)}

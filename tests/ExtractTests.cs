@@ -21,6 +21,7 @@ namespace tests
             Assert.True(data._achievements[0].Unlocked && data._achievements[0].IsHidden && data._achievements[0].IsOffline);
             Assert.Equal(new System.DateTime(2012, 4, 11, 22, 45, 0), data._achievements[0].EarnedOn);
             Assert.False(data._achievements[1].Unlocked);
+            Assert.Equal(2, Extract.extractAchievements(page.Replace(");\n", ");details.show();\n"))._achievements.Length);
         }
     }
 }

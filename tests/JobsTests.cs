@@ -56,16 +56,25 @@ namespace tests
             Assert.Equal(Picture("secret.jpg"), Ftp("ache_img/561/3.jpg"));
             Assert.Contains("---New achievement : Succès secret", console);
             Assert.Equal("Scan stoppé", console[console.Count - 1]);
+
+            Task list = Task.Run(() => DBInterface.getGamesList());
+            Assert.Throws<AggregateException>(() => list.Wait(60000));
         }
 
         [Fact]
-        public void NoIncScanPlayerScansOnlyTheGamertagAsked()
+        public void NoIncScanPlayerScansOnlyTheGamertagAskedAndKeepsThePictureToScanWhenItsUploadFails()
         {
-            new Scan(console.Add, browser).scanPlayer("Hunter One");
+            Scan scan = new Scan(console.Add, browser);
+            Assert.True(Task.Run(() => scan.scanPlayer("Hunter One")).Wait(60000), "the scan did not stop");
 
             Assert.Equal("Hunter One;1;120;;0,Steady Two;2;100;;1,Ghost Three;3;0;;0", DBInterface.getPlayersList());
             Assert.Equal(3, DBInterface.getAchievementsUnlockedCount(1, 559));
             Assert.Equal(2, DBInterface.getAchievementsUnlockedCount(1, DBInterface.getGameExists("1222222222")));
+
+            Directory.Delete(Path.Combine(Stand, "www/player_img"));
+            scan.scanPlayer("Steady Two");
+            Assert.Contains("-Gamer Picture ERROR", console);
+            Assert.EndsWith("Steady Two;2;100;;1,Ghost Three;3;0;;0", DBInterface.getPlayersList());
         }
 
         [Fact]
@@ -97,6 +106,8 @@ namespace tests
             AddGame job = new AddGame(console.Add, browser);
             job.apply("1222222222", "Hunter One");
             job.apply("1111111111", "Hunter One");
+            Assert.True(Task.Run(() => job.apply("1444444444", "Hunter One")).Wait(60000), "the job did not stop");
+            Assert.Equal("No achievement", console[console.Count - 1]);
 
             int added = DBInterface.getGameExists("1222222222");
             Assert.True(DBInterface.getAchievementExists(added, 3));

@@ -24,6 +24,7 @@ namespace lanrotro
             WebResponse response = null;
 
             bool connected = false;
+            int tries = 0;
             while (!connected)
             {
                 try
@@ -40,6 +41,9 @@ namespace lanrotro
                 }
                 catch (Exception)
                 {
+                    if (++tries == 5)
+                        throw;
+                    System.Threading.Thread.Sleep(1000);
                 }
             }
 
@@ -121,8 +125,7 @@ namespace lanrotro
             if (!dl)
                 return false;
 
-            ftpUpload(localfile, dest);
-            return true;
+            return ftpUpload(localfile, dest);
         }
 
         public static bool ftpCreateDirectory(string directory)
@@ -133,7 +136,7 @@ namespace lanrotro
 
             try
             {
-                request.GetResponse();
+                request.GetResponse().Close();
 
                 return true;
 
@@ -141,13 +144,14 @@ namespace lanrotro
             catch (WebException ex)
             {
                 FtpWebResponse response = (FtpWebResponse)ex.Response;
-                if (response.StatusCode ==
+                if (response != null && response.StatusCode ==
                     FtpStatusCode.ActionNotTakenFileUnavailable)
                 {
                     response.Close();
                     return true;
                 }
-                response.Close();
+                if (response != null)
+                    response.Close();
                 MessageBox.Show(ex.Message + "\n" + ex.StackTrace);
             }
 

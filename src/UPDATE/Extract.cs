@@ -10,7 +10,7 @@ namespace lanrotro
         public static JSONData extractAchievements(string input)
         {
             // This regex will find the "broker.publish" call containing the JSON we are looking for.
-            string regex = @"broker\.publish\(routes\.activity\.details\.load, (.*)?\);";
+            string regex = @"broker\.publish\(routes\.activity\.details\.load, (\{.*?\})\);";
 
             // Find our match.
             Match match = Regex.Match(input, regex);

@@ -442,13 +442,20 @@ namespace lanrotro
             // Recupération résultat
             string pattern  = "broker\\.publish\\(routes\\.activity\\.details\\.load, (.*)?\\);";
             Match m         = Regex.Match(html, pattern);
-            while (m.Groups.Count < 2)
+            int tries = 1;
+            while (m.Groups.Count < 2 && tries++ < 5)
             {
                 html = _browser.getWebPageAchievement(url);
                 m = Regex.Match(html, pattern);
             }
             // Extraire les données du JSON
             JSONData ret = Extract.extractAchievements(html);
+            if (ret == null)
+            {
+                consoleWriteLine("---No achievement");
+                ret = new JSONData();
+                ret._achievements = new JSONAchievement[0];
+            }
 
             return ret;
         }

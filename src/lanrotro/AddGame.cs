@@ -44,6 +44,11 @@ namespace lanrotro
                 }
 
                 JSONData data = this.scanAchievements(msid, gamertag);
+                if (data == null)
+                {
+                    log("No achievement");
+                    return;
+                }
 
                 DBInterface.ftpCreateDirectory(Constant.FTP_ACHE_IMG + "/" + idGame.ToString());
                 foreach (JSONAchievement achiev in data._achievements)
@@ -73,7 +78,8 @@ namespace lanrotro
             string pattern = "broker\\.publish\\(routes\\.activity\\.details\\.load, (.*)?\\);";
 
             System.Text.RegularExpressions.Match m = System.Text.RegularExpressions.Regex.Match(html, pattern);
-            while (!m.Success)
+            int tries = 1;
+            while (!m.Success && tries++ < 5)
             {
                 html = _browser.getWebPageAchievement(query);
                 m = System.Text.RegularExpressions.Regex.Match(html, pattern);
