@@ -1,5 +1,5 @@
 """Stand-in for the clan site's backend (PHP + SQL behind backdoor/*.php) and its img/secret.jpg.
-Answers each backdoor/<name>.php that src/PSAPI/DBInterface.cs calls, from an SQLite database
+Answers each backdoor/<name>.php that src/lanrotro/DBInterface.cs calls, from an SQLite database
 made from schema.sql and seed.sql beside this file when it is missing.
 Usage: python3 site.py PORT DATABASE_FILE"""
 import os, sqlite3, sys
