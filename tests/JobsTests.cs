@@ -126,10 +126,10 @@ namespace tests
         [Fact]
         public void TestUploadsTheFixedTestFile()
         {
-            string dest = "C:\\Users\\user\\Desktop\\img\\test.jpg";
-            File.Copy(Path.Combine(Stubs, "blank.jpg"), dest, true);
+            string src = "C:\\Users\\user\\Desktop\\img\\test.jpg";
+            File.Copy(Path.Combine(Stubs, "blank.jpg"), src, true);
 
-            Assert.True(DBInterface.ftpUpload(dest, Constant.FTP_ACHE_IMG + "/" + "559" + "/" + "49" + ".jpg"));
+            Assert.True(DBInterface.ftpUpload(src, Constant.FTP_ACHE_IMG + "/" + "559" + "/" + "49" + ".jpg"));
             Assert.Equal(Picture("blank.jpg"), Ftp("ache_img/559/49.jpg"));
         }
     }

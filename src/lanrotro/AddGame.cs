@@ -33,14 +33,14 @@ namespace lanrotro
                 if (mLI.Groups[1].Value != msid) continue;
 
                 string gameMSID = mLI.Groups[1].Value, gameBoxUrl = mLI.Groups[2].Value, gameName = mLI.Groups[3].Value;
-                int playerAchievement = int.Parse(mLI.Groups[5].Value);
+                int gameAcheCount = int.Parse(mLI.Groups[5].Value);
 
                 int idGame = DBInterface.getGameExists(msid);
                 if (idGame == -1)
                 {
                     log("--New Game");
                     idGame = DBInterface.getNextValidIdForGame();
-                    DBInterface.addNewGame(idGame, gameName, gameBoxUrl, gameMSID, playerAchievement);
+                    DBInterface.addNewGame(idGame, gameName, gameBoxUrl, gameMSID, gameAcheCount);
                 }
 
                 JSONData data = this.scanAchievements(msid, gamertag);

@@ -59,7 +59,7 @@ namespace lanrotro
         }
 
         //Permet de chercher une image sur le net
-        public static bool dowload(string src, string dest)
+        public static bool download(string src, string dest)
         {
             try
             {
@@ -121,7 +121,7 @@ namespace lanrotro
         public static bool getImg(string src, string dest)
         {
             string localfile = "./temp.jpg";
-            bool dl = dowload(src, localfile);
+            bool dl = download(src, localfile);
             if (!dl)
                 return false;
 
@@ -271,10 +271,10 @@ namespace lanrotro
         }
 
         //Permet de savoir si un joueur a un certain achievements
-        public static bool getPlayerUnlockedAchievement(int playerID, int gameID, int gameRank)
+        public static bool getPlayerUnlockedAchievement(int playerID, int gameID, int acheRank)
         {
             string cmd = "getPlayerUnlockedAchievement.php";
-            string url = _serverName + cmd + "?playerID=" + playerID + "&gameID=" + gameID + "&acheRank=" + gameRank;
+            string url = _serverName + cmd + "?playerID=" + playerID + "&gameID=" + gameID + "&acheRank=" + acheRank;
             string res = request(url);
             return bool.Parse(res);
         }
@@ -321,9 +321,9 @@ namespace lanrotro
             string res = request(url);
             return res;
         }
-        public static string getGamesListPerPlayer(int gameIDMax)
+        public static string getGamesListPerPlayer(int startGameID)
         {
-            string cmd = "getGamesListPerPlayer.php" + "?gameID=" + gameIDMax;
+            string cmd = "getGamesListPerPlayer.php" + "?gameID=" + startGameID;
             string url = _serverName + cmd;
             string res = request(url);
             return res;

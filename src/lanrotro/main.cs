@@ -183,10 +183,10 @@ namespace lanrotro
         {
             try
             {
-                string dest = "C:\\Users\\user\\Desktop\\img\\test.jpg";
-                string dossier = Constant.FTP_ACHE_IMG + "/" + "559" + "/" + "49" + ".jpg";
+                string src = "C:\\Users\\user\\Desktop\\img\\test.jpg";
+                string dest = Constant.FTP_ACHE_IMG + "/" + "559" + "/" + "49" + ".jpg";
 
-                bool dl = DBInterface.ftpUpload(dest, dossier);
+                bool dl = DBInterface.ftpUpload(src, dest);
 
                 if (!dl)
                 {
