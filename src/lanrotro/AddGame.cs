@@ -1,4 +1,5 @@
 using System;
+using System.Text.RegularExpressions;
 
 namespace lanrotro
 {
@@ -24,12 +25,12 @@ namespace lanrotro
             string query = Constant.XBOX_LIVE + "/fr-FR/Activity?compareTo=" + gamertag.Replace(" ", "%20");
             string html = _browser.getWebPageActivity(query, gamertag);
             string pattern = "<LI class=\"game.*?</LI>";
-            System.Text.RegularExpressions.MatchCollection col = System.Text.RegularExpressions.Regex.Matches(html, pattern, System.Text.RegularExpressions.RegexOptions.Singleline);
+            MatchCollection col = Regex.Matches(html, pattern, RegexOptions.Singleline);
             for (int i = 0; i < col.Count; i++)
             {
-                System.Text.RegularExpressions.Match m = col[i];
+                Match m = col[i];
                 pattern = "<LI class=\"game ([0-9]*)?\".*?src=\"(.*)?\"></A>.*?<A class=gameTitle.*?>(.*)?</A></H3>.*?<DIV class=achievement><SPAN>([0-9]*)</SPAN>/<SPAN>([0-9]*)</SPAN>";
-                System.Text.RegularExpressions.Match mLI = System.Text.RegularExpressions.Regex.Match(m.Groups[0].Value, pattern, System.Text.RegularExpressions.RegexOptions.Singleline);
+                Match mLI = Regex.Match(m.Groups[0].Value, pattern, RegexOptions.Singleline);
                 if (mLI.Groups[1].Value != msid) continue;
 
                 string gameMSID = mLI.Groups[1].Value, gameBoxUrl = mLI.Groups[2].Value, gameName = mLI.Groups[3].Value;
@@ -77,12 +78,12 @@ namespace lanrotro
             string html = _browser.getWebPageAchievement(query);
             string pattern = "broker\\.publish\\(routes\\.activity\\.details\\.load, (.*)?\\);";
 
-            System.Text.RegularExpressions.Match m = System.Text.RegularExpressions.Regex.Match(html, pattern);
+            Match m = Regex.Match(html, pattern);
             int tries = 1;
             while (!m.Success && tries++ < 5)
             {
                 html = _browser.getWebPageAchievement(query);
-                m = System.Text.RegularExpressions.Regex.Match(html, pattern);
+                m = Regex.Match(html, pattern);
             }
 
             JSONData data = Extract.extractAchievements(html);

@@ -81,7 +81,7 @@ namespace lanrotro
             FileStream fileStream = new FileStream(src, FileMode.Open, FileAccess.Read);
             long fileLength = fileStream.Length;
             byte[] tabFileContent = new byte[fileLength];
-            int read = fileStream.Read(tabFileContent, 0, (int)fileLength);
+            fileStream.Read(tabFileContent, 0, (int)fileLength);
             fileStream.Close();
 
             // Création de la requête
@@ -98,7 +98,7 @@ namespace lanrotro
             // Taille du fichier avant envoi
             request.ContentLength = tabFileContent.Length;
 
-            System.IO.Stream ftpStream = null;
+            Stream ftpStream = null;
 
             try
             {
@@ -106,7 +106,7 @@ namespace lanrotro
                 ftpStream.Write(tabFileContent, 0, tabFileContent.Length);
                 ftpStream.Close();
 
-                FtpWebResponse response = (FtpWebResponse)request.GetResponse();
+                WebResponse response = request.GetResponse();
                 response.Close();
 
                 return true;

@@ -115,8 +115,7 @@ namespace lanrotro
                     {
                         if (ache.IsHidden)
                         {
-                            string urlHiddenAchievement = main.UrlHiddenAchievement;
-                            DBInterface.getImg(urlHiddenAchievement, Constant.FTP_ACHE_IMG + "/" + gameExists + "/" + ache.Id.ToString() + ".jpg");
+                            DBInterface.getImg(main.UrlHiddenAchievement, Constant.FTP_ACHE_IMG + "/" + gameExists + "/" + ache.Id.ToString() + ".jpg");
                         }
                         else
                         {
